@@ -1,0 +1,6 @@
+namespace GartenbahnReport
+{
+    public class Resource : global::_Microsoft.Android.Resource.Designer.ResourceConstant
+    {
+    }
+}
