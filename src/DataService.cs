@@ -23,7 +23,7 @@ namespace GartenbahnReport
         {
             // The date is sent as yyyy-MM-dd, so the time of day is dropped; the password is
             // inserted into the query string without URL encoding.
-            string url = $"https://reports.example/api/gartenbahn/getJeton.php?password={password}&date={date:yyyy-MM-dd}";
+            string url = $"{Environment.GetEnvironmentVariable("GARTENBAHN_API_URL") ?? "https://reports.example"}/api/gartenbahn/getJeton.php?password={password}&date={date:yyyy-MM-dd}";
             HttpResponseMessage response = await _client.GetAsync(url);
 
             if (response.IsSuccessStatusCode)

@@ -70,9 +70,7 @@ namespace GartenbahnReport
                 {
                     // Initialisieren des Druckers
                     stream.WriteByte(0x1B); // ESC
-                    // ESC ! needs a following mode byte; here the next byte written is 0x0A, which
-                    // the printer takes as that mode.
-                    stream.WriteByte(0x21); // !
+                    stream.WriteByte(0x40); // @
                     stream.WriteByte(0x0A); // Zeilenumbruch
 
                     // Drucken der Banknoten
