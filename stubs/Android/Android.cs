@@ -110,6 +110,7 @@ namespace Android.App
     public class Activity : Context
     {
         internal List<View> Views = new List<View>();
+        internal string Label;
 
         protected virtual void OnCreate(Bundle savedInstanceState) { }
 

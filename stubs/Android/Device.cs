@@ -84,6 +84,11 @@ namespace Android.App
         internal static void Start(Type activityType)
         {
             Activity activity = (Activity)Activator.CreateInstance(activityType);
+            activity.Label = activityType.GetCustomAttribute<ActivityAttribute>().Label;
+            if (activity.Label.StartsWith("@string/"))
+            {
+                activity.Label = XDocument.Load(ResourcePath("values", "strings")).Root.Elements("string").Single(s => (string)s.Attribute("name") == activity.Label.Substring(8)).Value;
+            }
             Activities.Add(activity);
             activity.Create();
         }
@@ -116,12 +121,7 @@ namespace Android.App
         private static void PrintScreen()
         {
             Activity top = Activities.Last();
-            string label = top.GetType().GetCustomAttribute<ActivityAttribute>().Label;
-            if (label.StartsWith("@string/"))
-            {
-                label = XDocument.Load(ResourcePath("values", "strings")).Root.Elements("string").Single(s => (string)s.Attribute("name") == label.Substring(8)).Value;
-            }
-            Console.WriteLine($"== {label}: {string.Join(" > ", Activities.Select(a => a.GetType().Name))}");
+            Console.WriteLine($"== {top.Label}: {string.Join(" > ", Activities.Select(a => a.GetType().Name))}");
             foreach (View view in top.Views)
             {
                 Console.WriteLine(view.Name + ": " + (view is DatePicker d ? $"{d.Year}-{d.Month + 1:D2}-{d.DayOfMonth:D2}" : ((TextView)view).Text));
