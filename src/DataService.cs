@@ -16,7 +16,7 @@ namespace GartenbahnReport
         }
 
         /// <summary>
-        /// Throws on any non-success status; the click handlers do not catch it. Returns null if
+        /// Throws on any non-success status; the click handlers show its message. Returns null if
         /// the body is the JSON literal null.
         /// </summary>
         public async Task<GartenbahnData> GetGartenbahnDataAsync(string password, DateTime date)

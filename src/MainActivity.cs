@@ -35,7 +35,17 @@ namespace GartenbahnReport
                 DataService dataService = new DataService();
                 // Month + 1 converts the picker's zero-based month back to DateTime's 1 to 12;
                 // without it, a January date fails with month 0.
-                GartenbahnData daten = await dataService.GetGartenbahnDataAsync("API_PASSWORD_PLACEHOLDER", new DateTime(datePicker.Year, datePicker.Month + 1, datePicker.DayOfMonth));
+                GartenbahnData daten;
+                try
+                {
+                    daten = await dataService.GetGartenbahnDataAsync("API_PASSWORD_PLACEHOLDER", new DateTime(datePicker.Year, datePicker.Month + 1, datePicker.DayOfMonth));
+                }
+                catch (Exception ex)
+                {
+                    // A network or server error is shown as a toast instead of crashing the app.
+                    Toast.MakeText(this, ex.Message, ToastLength.Short).Show();
+                    return;
+                }
 
                 // Statistik anzeigen
                 var dialogBuilder = new AlertDialog.Builder(this);
@@ -49,7 +59,7 @@ namespace GartenbahnReport
                 dialogBuilder.Show();
             };
 
-            // The sheet is fetched and printed in one step; a failed fetch throws before anything
+            // The sheet is fetched and printed in one step; a failed fetch is shown before anything
             // reaches the printer.
             buttonBeleg.Click += async delegate
             {
@@ -57,7 +67,16 @@ namespace GartenbahnReport
                 // when the data arrived.
                 DateTime requestDateTime = DateTime.Now;
                 DataService dataService = new DataService();
-                GartenbahnData daten = await dataService.GetGartenbahnDataAsync("API_PASSWORD_PLACEHOLDER", new DateTime(datePicker.Year, datePicker.Month + 1, datePicker.DayOfMonth));
+                GartenbahnData daten;
+                try
+                {
+                    daten = await dataService.GetGartenbahnDataAsync("API_PASSWORD_PLACEHOLDER", new DateTime(datePicker.Year, datePicker.Month + 1, datePicker.DayOfMonth));
+                }
+                catch (Exception ex)
+                {
+                    Toast.MakeText(this, ex.Message, ToastLength.Short).Show();
+                    return;
+                }
 
                 // The trailing spaces and blank lines set the layout on the paper; changing widths
                 // shifts the handwritten columns.

@@ -26,9 +26,8 @@ namespace GartenbahnReport
                     // Check if EditText is empty
                     if (!string.IsNullOrEmpty(passwordEditText.Text))
                     {
-                        // short.Parse throws on non-digits or values outside -32768 to 32767, and
-                        // nothing here catches that.
-                        checkPassword(short.Parse(passwordEditText.Text));
+                        // Non-digits or values outside -32768 to 32767 count as a wrong PIN.
+                        checkPassword(short.TryParse(passwordEditText.Text, out short pin) ? pin : -1);
                     }
                 }
             };
@@ -40,7 +39,7 @@ namespace GartenbahnReport
                 // Überprüfen, ob das Passwort eingegeben wurde
                 if (passwordEditText.Text != "")
                 {
-                    checkPassword(short.Parse(passwordEditText.Text));
+                    checkPassword(short.TryParse(passwordEditText.Text, out short pin) ? pin : -1);
                 }
             };
         }

@@ -52,8 +52,8 @@ namespace GartenbahnReport.Tests
         [Fact]
         public void PinOpensTheReportScreenFor2091Only()
         {
-            string wrong = RunApp("type passwordEditText 1234", "click submitButton", "type passwordEditText", "click submitButton");
-            Assert.Single(Regex.Matches(wrong, "Toast: Falscher PIN-Code!"));
+            string wrong = RunApp("type passwordEditText 1234", "click submitButton", "type passwordEditText", "click submitButton", "type passwordEditText 99999", "click submitButton", "done passwordEditText");
+            Assert.Equal(3, Regex.Matches(wrong, "Toast: Falscher PIN-Code!").Count);
             Assert.DoesNotContain("MainActivity", wrong);
 
             foreach (string output in new[] { RunApp(Pin), RunApp("type passwordEditText 02091", "done passwordEditText") })
@@ -69,6 +69,14 @@ namespace GartenbahnReport.Tests
         {
             string output = RunApp(Pin.Append("date datePicker 2026-03-05").Append("click buttonStatistik").ToArray());
             Assert.EndsWith("-- Statistik für den 5.3.2026\nVerkaufte Jetons: 7\nVerkaufte 12er Jetons: 2\nKinder unter drei Jahren: 1\n[Okay]\n", output);
+
+            // With the report service unreachable, both buttons show the error and the app goes on.
+            string url = Environment.GetEnvironmentVariable("GARTENBAHN_API_URL");
+            Environment.SetEnvironmentVariable("GARTENBAHN_API_URL", "http://127.0.0.1:" + FreePort());
+            string failed;
+            try { failed = RunApp(Pin.Append("click buttonStatistik").Append("click buttonBeleg").ToArray()); }
+            finally { Environment.SetEnvironmentVariable("GARTENBAHN_API_URL", url); }
+            Assert.Equal(2, Regex.Matches(failed, "Toast: ").Count);
         }
 
         [Fact]
