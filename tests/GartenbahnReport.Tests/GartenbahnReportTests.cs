@@ -33,7 +33,7 @@ namespace GartenbahnReport.Tests
                 "2026-03-05 13:15,child_under_three,1",
                 "2026-03-06 10:00,jeton_count,50",
             });
-            string url = "http://127.0.0.1:" + JobTests.FreePort();
+            string url = "http://127.0.0.1:" + GartenbahnReportTests.FreePort();
             _server = Process.Start(new ProcessStartInfo("dotnet", new[] { Path.Combine(AppContext.BaseDirectory, "ReportServer.dll"), "--urls", url, "--Password", "API_PASSWORD_PLACEHOLDER", "--Sales", sales }) { RedirectStandardOutput = true });
             ManualResetEventSlim ready = new ManualResetEventSlim();
             _server.OutputDataReceived += (sender, e) => { if (e.Data?.Contains("Now listening on") == true) ready.Set(); };
@@ -45,7 +45,7 @@ namespace GartenbahnReport.Tests
         public void Dispose() => _server.Kill();
     }
 
-    public class JobTests : IClassFixture<ReportServerFixture>
+    public class GartenbahnReportTests : IClassFixture<ReportServerFixture>
     {
         private static readonly string[] Pin = { "type passwordEditText 2091", "click submitButton" };
 
